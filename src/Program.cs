@@ -1,0 +1,185 @@
+using System.Runtime.InteropServices;
+using System;
+using System.Text;
+using Microsoft.Win32;
+using System.Threading;
+
+public class Program
+{
+    [DllImport("inpout32.DLL", EntryPoint = "Out32")]
+    public static extern void Output(
+        int adress,
+        int value);
+    [DllImport("inpout32.DLL", EntryPoint = "Inp32")]
+    public static extern int Input(
+        int adress);
+    [DllImport("User32.DLL", EntryPoint = "PostMessage")]
+    public static extern int PostMessage(
+        int hWnd,
+        int Msg,
+        int wParam,
+        int lParam);
+    [DllImport("kernel32", EntryPoint = "GetPrivateProfileString")]
+    private static extern int GetPrivateProfileString(string section,
+    string key, string def, StringBuilder retVal,
+    int size, string filePath);
+
+    public static void Main ()
+    {
+        int adress = 888; int value_input; int value_trigger;
+        int oldval = 255; int newval = 255; int iii;
+        int[] ii = new int[5] {10,11,12,13,15};
+        int[] jj = new int[4] {1,14,16,17};
+        // Rows are indexed by pin number. Column 0 is the bit mask, 1 the current masked bit, 2
+        // the previous masked bit, 3 the command for bit set, 4 the command for bit clear.
+        int[,] kk = new int[25,5];
+        kk[1,0] = 1; kk[10,0] = 64; kk[11,0] = 128; kk[12,0] = 32; kk[13,0] = 16;
+        kk[14,0] = 2; kk[15,0] = 8; kk[16,0] = 4; kk[17,0] = 8;
+        // A masked bit is at most 128, so a starting value of 255 differs from any first reading.
+        // The first scan therefore sends one command for every pin.
+        kk[1,1] = 255; kk[10,1] = 255; kk[11,1] = 255; kk[12,1] = 255; kk[13,1] = 255;
+        kk[14,1] = 255; kk[15,1] = 255; kk[16,1] = 255; kk[17,1] = 255;
+        kk[1,2] = 255; kk[10,2] = 255; kk[11,2] = 255; kk[12,2] = 255; kk[13,2] = 255;
+        kk[14,2] = 255; kk[15,2] = 255; kk[16,2] = 255; kk[17,2] = 255;
+        string section="Handle";
+        string key="pin";
+        StringBuilder retVal=new StringBuilder(255);
+        string filePath="csharp.ini";
+        string def="0";
+        int trigger;
+        // 0x111 is WM_COMMAND. The configured command number travels in lParam.
+        int uMsg = 0x111;
+        int wParam = 0;
+        int lParam;
+
+        Thread currentThread = Thread.CurrentThread;
+        currentThread.Name = "PCLCREADLPT";
+
+        RegistryKey currentUserKey = Registry.ClassesRoot;
+
+        currentUserKey = currentUserKey.OpenSubKey("PC Lap Counter", true);
+        filePath = currentUserKey.GetValue("INSTALLDIR").ToString()+"\\csharp.ini";
+        // int.Parse throws on a non-numeric entry. Before the try block, that ends the program
+        // without the stop message.
+        key = "adress"; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
+        adress = int.Parse(retVal.ToString());
+        key = "rclpt1"; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
+        trigger = int.Parse(retVal.ToString());
+        key = "csharp_start"; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
+        lParam = int.Parse(retVal.ToString());
+
+        if ( lParam > 0 )
+        {
+        PostMessage(trigger,uMsg,wParam,lParam);
+        }
+
+        foreach (int i in ii)
+        {
+        key = "pin"+i; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
+        lParam = int.Parse(retVal.ToString());
+        kk[i,3] = lParam;
+
+        key = "pinoff"+i; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
+        lParam = int.Parse(retVal.ToString());
+        kk[i,4] = lParam;
+        }
+
+        foreach (int j in jj)
+        {
+        key = "pin"+j; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
+        lParam = int.Parse(retVal.ToString());
+        kk[j,3] = lParam;
+
+        key = "pinoff"+j; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
+        lParam = int.Parse(retVal.ToString());
+        kk[j,4] = lParam;
+        }
+
+        try
+        {
+        while(true)
+        {
+        // The handle is re-read on every pass, so setting rclpt1 to 0 stops the watcher.
+        key = "rclpt1"; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
+        trigger = int.Parse(retVal.ToString());
+        if (trigger == 0)
+            {
+            // Environment.Exit does not pass through the catch, so a requested quit sends no
+            // csharp_stop command.
+            Environment.Exit(0);
+            }
+
+        // Pins 10 to 13 and 15 are read from the status register at base+1. Pins 1, 14, 16 and 17
+        // are read from the control register at base+2.
+        value_input = Input(adress+1);
+        value_trigger = Input(adress+2);
+
+        if ( value_input != oldval )
+            {
+            foreach (int i in ii)
+            {
+            // Example: with mask 64, a status byte of 0x40 gives 64, so the pin counts as set and
+            // its "pin" command is used.
+            kk[i,1] = value_input & kk[i,0];
+            if ( kk[i,1] != kk[i,2] )
+                {
+                    if ( kk[i,1] == 0 )
+                    {
+                    iii = kk[i,4];
+                    }
+                    else
+                    {
+                    iii = kk[i,3];
+                    }
+
+                    // A command of 0 (the default for a missing key) sends nothing, but the new
+                    // state is still recorded.
+                    if ( iii > 0 )
+                    {
+                        PostMessage(trigger,uMsg,wParam,iii);
+                    }
+                kk[i,2] = kk[i,1];
+                }
+            }
+            }
+        if ( value_trigger != newval )
+            {
+            foreach (int j in jj)
+            {
+            kk[j,1] = value_trigger & kk[j,0];
+            if ( kk[j,1] != kk[j,2] )
+                {
+                    if ( kk[j,1] == 0 )
+                    {
+                    iii = kk[j,4];
+                    }
+                    else
+                    {
+                    iii = kk[j,3];
+                    }
+
+                    if ( iii > 0 )
+                    {
+                        PostMessage(trigger,uMsg,wParam,iii);
+                    }
+                kk[j,2] = kk[j,1];
+                }
+            }
+            }
+        oldval = value_input;
+        newval = value_trigger;
+        Thread.Sleep(1);
+        }
+        }
+        catch
+        {
+        // This runs only after an exception, such as a bad value read inside the loop.
+        key = "csharp_stop"; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
+        lParam = int.Parse(retVal.ToString());
+        if ( lParam > 0 )
+        {
+        PostMessage(trigger,uMsg,wParam,lParam);
+        }
+        }
+    }
+}
