@@ -1,0 +1,30 @@
+RUN ?= bin/run
+# The registry key that Program.cs opens under HKEY_CLASSES_ROOT.
+KEY := $(shell grep -o 'OpenSubKey."[^"]*' src/Program.cs | cut -d'"' -f2)
+STUBS := bin/libinpout32.so bin/libuser32.so bin/libkernel32.so
+
+all: bin/Program.exe $(STUBS) bin/Program.exe.config
+
+bin/Program.exe: src/Program.cs
+	mkdir -p bin
+	mcs -out:$@ $<
+
+bin/lib%.so: stubs/%.c
+	mkdir -p bin
+	gcc -shared -fPIC -o $@ $< $(if $(filter kernel32,$*),-liniparser)
+
+bin/Program.exe.config: stubs/Program.exe.config
+	mkdir -p bin
+	cp $< $@
+
+run: all
+	mkdir -p $(RUN)/lpt
+	test -f $(RUN)/csharp.ini || cp src/csharp.ini $(RUN)/
+	MONO_REGISTRY_PATH=$(abspath $(RUN))/registry csharp -e \
+	  'Microsoft.Win32.Registry.ClassesRoot.CreateSubKey("$(KEY)").SetValue("INSTALLDIR", "$(abspath $(RUN))");'
+	MONO_REGISTRY_PATH=$(abspath $(RUN))/registry LPT_DIR=$(abspath $(RUN))/lpt mono bin/Program.exe
+
+test: all
+	bash tests/run.sh
+
+.PHONY: all run test
