@@ -5,16 +5,16 @@ STUBS := bin/libinpout32.so bin/libuser32.so bin/libkernel32.so
 
 all: bin/Program.exe $(STUBS) bin/Program.exe.config
 
-bin/Program.exe: src/Program.cs
+bin:
 	mkdir -p bin
+
+bin/Program.exe: src/Program.cs | bin
 	mcs -out:$@ $<
 
-bin/lib%.so: stubs/%.c
-	mkdir -p bin
+bin/lib%.so: stubs/%.c | bin
 	gcc -shared -fPIC -o $@ $< $(if $(filter kernel32,$*),-liniparser)
 
-bin/Program.exe.config: stubs/Program.exe.config
-	mkdir -p bin
+bin/Program.exe.config: stubs/Program.exe.config | bin
 	cp $< $@
 
 run: all
