@@ -17,12 +17,13 @@ bin/lib%.so: stubs/%.c | bin
 bin/Program.exe.config: stubs/Program.exe.config | bin
 	cp $< $@
 
+run: export MONO_REGISTRY_PATH = $(abspath $(RUN))/registry
 run: all
 	mkdir -p $(RUN)/lpt
 	test -f $(RUN)/csharp.ini || cp src/csharp.ini $(RUN)/
-	MONO_REGISTRY_PATH=$(abspath $(RUN))/registry csharp -e \
+	csharp -e \
 	  'Microsoft.Win32.Registry.ClassesRoot.CreateSubKey("$(KEY)").SetValue("INSTALLDIR", "$(abspath $(RUN))");'
-	MONO_REGISTRY_PATH=$(abspath $(RUN))/registry LPT_DIR=$(abspath $(RUN))/lpt mono bin/Program.exe
+	LPT_DIR=$(abspath $(RUN))/lpt mono bin/Program.exe
 
 test: all
 	bash tests/run.sh
