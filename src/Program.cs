@@ -57,7 +57,7 @@ public class Program
 
         RegistryKey currentUserKey = Registry.ClassesRoot;
 
-        currentUserKey = currentUserKey.OpenSubKey("PC Lap Counter", true);
+        currentUserKey = currentUserKey.OpenSubKey("PC Lap Counter", false);
         filePath = currentUserKey.GetValue("INSTALLDIR").ToString()+"\\csharp.ini";
         // int.Parse throws on a non-numeric entry. Before the try block, that ends the program
         // without the stop message.
