@@ -27,20 +27,20 @@ public class Program
     public static void Main ()
     {
         int adress = 888; int value_input; int value_trigger;
-        int oldval = 255; int newval = 255; int iii;
-        int[] ii = new int[5] {10,11,12,13,15};
-        int[] jj = new int[4] {1,14,16,17};
+        int oldval = 255; int newval = 255; int command;
+        int[] statusPins = new int[5] {10,11,12,13,15};
+        int[] controlPins = new int[4] {1,14,16,17};
         // Rows are indexed by pin number. Column 0 is the bit mask, 1 the current masked bit, 2
         // the previous masked bit, 3 the command for bit set, 4 the command for bit clear.
-        int[,] kk = new int[25,5];
-        kk[1,0] = 1; kk[10,0] = 64; kk[11,0] = 128; kk[12,0] = 32; kk[13,0] = 16;
-        kk[14,0] = 2; kk[15,0] = 8; kk[16,0] = 4; kk[17,0] = 8;
+        int[,] pins = new int[25,5];
+        pins[1,0] = 1; pins[10,0] = 64; pins[11,0] = 128; pins[12,0] = 32; pins[13,0] = 16;
+        pins[14,0] = 2; pins[15,0] = 8; pins[16,0] = 4; pins[17,0] = 8;
         // A masked bit is at most 128, so a starting value of 255 differs from any first reading.
         // The first scan therefore sends one command for every pin.
-        kk[1,1] = 255; kk[10,1] = 255; kk[11,1] = 255; kk[12,1] = 255; kk[13,1] = 255;
-        kk[14,1] = 255; kk[15,1] = 255; kk[16,1] = 255; kk[17,1] = 255;
-        kk[1,2] = 255; kk[10,2] = 255; kk[11,2] = 255; kk[12,2] = 255; kk[13,2] = 255;
-        kk[14,2] = 255; kk[15,2] = 255; kk[16,2] = 255; kk[17,2] = 255;
+        pins[1,1] = 255; pins[10,1] = 255; pins[11,1] = 255; pins[12,1] = 255; pins[13,1] = 255;
+        pins[14,1] = 255; pins[15,1] = 255; pins[16,1] = 255; pins[17,1] = 255;
+        pins[1,2] = 255; pins[10,2] = 255; pins[11,2] = 255; pins[12,2] = 255; pins[13,2] = 255;
+        pins[14,2] = 255; pins[15,2] = 255; pins[16,2] = 255; pins[17,2] = 255;
         string section="Handle";
         string key="pin";
         StringBuilder retVal=new StringBuilder(255);
@@ -73,26 +73,26 @@ public class Program
         PostMessage(trigger,uMsg,wParam,lParam);
         }
 
-        foreach (int i in ii)
+        foreach (int i in statusPins)
         {
         key = "pin"+i; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
         lParam = int.Parse(retVal.ToString());
-        kk[i,3] = lParam;
+        pins[i,3] = lParam;
 
         key = "pinoff"+i; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
         lParam = int.Parse(retVal.ToString());
-        kk[i,4] = lParam;
+        pins[i,4] = lParam;
         }
 
-        foreach (int j in jj)
+        foreach (int j in controlPins)
         {
         key = "pin"+j; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
         lParam = int.Parse(retVal.ToString());
-        kk[j,3] = lParam;
+        pins[j,3] = lParam;
 
         key = "pinoff"+j; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
         lParam = int.Parse(retVal.ToString());
-        kk[j,4] = lParam;
+        pins[j,4] = lParam;
         }
 
         try
@@ -116,53 +116,53 @@ public class Program
 
         if ( value_input != oldval )
             {
-            foreach (int i in ii)
+            foreach (int i in statusPins)
             {
             // Example: with mask 64, a status byte of 0x40 gives 64, so the pin counts as set and
             // its "pin" command is used.
-            kk[i,1] = value_input & kk[i,0];
-            if ( kk[i,1] != kk[i,2] )
+            pins[i,1] = value_input & pins[i,0];
+            if ( pins[i,1] != pins[i,2] )
                 {
-                    if ( kk[i,1] == 0 )
+                    if ( pins[i,1] == 0 )
                     {
-                    iii = kk[i,4];
+                    command = pins[i,4];
                     }
                     else
                     {
-                    iii = kk[i,3];
+                    command = pins[i,3];
                     }
 
                     // A command of 0 (the default for a missing key) sends nothing, but the new
                     // state is still recorded.
-                    if ( iii > 0 )
+                    if ( command > 0 )
                     {
-                        PostMessage(trigger,uMsg,wParam,iii);
+                        PostMessage(trigger,uMsg,wParam,command);
                     }
-                kk[i,2] = kk[i,1];
+                pins[i,2] = pins[i,1];
                 }
             }
             }
         if ( value_trigger != newval )
             {
-            foreach (int j in jj)
+            foreach (int j in controlPins)
             {
-            kk[j,1] = value_trigger & kk[j,0];
-            if ( kk[j,1] != kk[j,2] )
+            pins[j,1] = value_trigger & pins[j,0];
+            if ( pins[j,1] != pins[j,2] )
                 {
-                    if ( kk[j,1] == 0 )
+                    if ( pins[j,1] == 0 )
                     {
-                    iii = kk[j,4];
+                    command = pins[j,4];
                     }
                     else
                     {
-                    iii = kk[j,3];
+                    command = pins[j,3];
                     }
 
-                    if ( iii > 0 )
+                    if ( command > 0 )
                     {
-                        PostMessage(trigger,uMsg,wParam,iii);
+                        PostMessage(trigger,uMsg,wParam,command);
                     }
-                kk[j,2] = kk[j,1];
+                pins[j,2] = pins[j,1];
                 }
             }
             }
