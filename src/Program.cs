@@ -26,8 +26,8 @@ public class Program
 
     public static void Main ()
     {
-        int adress = 888; int value_input; int value_trigger;
-        int oldval = 255; int newval = 255; int command;
+        int adress = 888; int statusValue; int controlValue;
+        int oldStatusValue = 255; int oldControlValue = 255; int command;
         int[] statusPins = new int[5] {10,11,12,13,15};
         int[] controlPins = new int[4] {1,14,16,17};
         // Rows are indexed by pin number. Column 0 is the bit mask, 1 the current masked bit, 2
@@ -111,16 +111,16 @@ public class Program
 
         // Pins 10 to 13 and 15 are read from the status register at base+1. Pins 1, 14, 16 and 17
         // are read from the control register at base+2.
-        value_input = Input(adress+1);
-        value_trigger = Input(adress+2);
+        statusValue = Input(adress+1);
+        controlValue = Input(adress+2);
 
-        if ( value_input != oldval )
+        if ( statusValue != oldStatusValue )
             {
             foreach (int i in statusPins)
             {
             // Example: with mask 64, a status byte of 0x40 gives 64, so the pin counts as set and
             // its "pin" command is used.
-            pins[i,1] = value_input & pins[i,0];
+            pins[i,1] = statusValue & pins[i,0];
             if ( pins[i,1] != pins[i,2] )
                 {
                     if ( pins[i,1] == 0 )
@@ -142,11 +142,11 @@ public class Program
                 }
             }
             }
-        if ( value_trigger != newval )
+        if ( controlValue != oldControlValue )
             {
             foreach (int j in controlPins)
             {
-            pins[j,1] = value_trigger & pins[j,0];
+            pins[j,1] = controlValue & pins[j,0];
             if ( pins[j,1] != pins[j,2] )
                 {
                     if ( pins[j,1] == 0 )
@@ -166,8 +166,8 @@ public class Program
                 }
             }
             }
-        oldval = value_input;
-        newval = value_trigger;
+        oldStatusValue = statusValue;
+        oldControlValue = controlValue;
         Thread.Sleep(1);
         }
         }
