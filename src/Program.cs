@@ -46,7 +46,7 @@ public class Program
         StringBuilder retVal=new StringBuilder(255);
         string filePath="csharp.ini";
         string def="0";
-        int trigger;
+        int hWnd;
         // 0x111 is WM_COMMAND. The configured command number travels in lParam.
         int uMsg = 0x111;
         int wParam = 0;
@@ -64,13 +64,13 @@ public class Program
         key = "adress"; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
         adress = int.Parse(retVal.ToString());
         key = "rclpt1"; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
-        trigger = int.Parse(retVal.ToString());
+        hWnd = int.Parse(retVal.ToString());
         key = "csharp_start"; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
         lParam = int.Parse(retVal.ToString());
 
         if ( lParam > 0 )
         {
-        PostMessage(trigger,uMsg,wParam,lParam);
+        PostMessage(hWnd,uMsg,wParam,lParam);
         }
 
         foreach (int i in statusPins)
@@ -101,8 +101,8 @@ public class Program
         {
         // The handle is re-read on every pass, so setting rclpt1 to 0 stops the watcher.
         key = "rclpt1"; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
-        trigger = int.Parse(retVal.ToString());
-        if (trigger == 0)
+        hWnd = int.Parse(retVal.ToString());
+        if (hWnd == 0)
             {
             // Environment.Exit does not pass through the catch, so a requested quit sends no
             // csharp_stop command.
@@ -136,7 +136,7 @@ public class Program
                     // state is still recorded.
                     if ( command > 0 )
                     {
-                        PostMessage(trigger,uMsg,wParam,command);
+                        PostMessage(hWnd,uMsg,wParam,command);
                     }
                 pins[i,2] = pins[i,1];
                 }
@@ -160,7 +160,7 @@ public class Program
 
                     if ( command > 0 )
                     {
-                        PostMessage(trigger,uMsg,wParam,command);
+                        PostMessage(hWnd,uMsg,wParam,command);
                     }
                 pins[j,2] = pins[j,1];
                 }
@@ -178,7 +178,7 @@ public class Program
         lParam = int.Parse(retVal.ToString());
         if ( lParam > 0 )
         {
-        PostMessage(trigger,uMsg,wParam,lParam);
+        PostMessage(hWnd,uMsg,wParam,lParam);
         }
         }
     }
