@@ -52,8 +52,7 @@ public class Program
         int wParam = 0;
         int lParam;
 
-        Thread currentThread = Thread.CurrentThread;
-        currentThread.Name = "PCLCREADLPT";
+        Thread.CurrentThread.Name = "PCLCREADLPT";
 
         RegistryKey currentUserKey = Registry.ClassesRoot;
 
