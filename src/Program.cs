@@ -54,10 +54,8 @@ public class Program
 
         Thread.CurrentThread.Name = "PCLCREADLPT";
 
-        RegistryKey currentUserKey = Registry.ClassesRoot;
-
-        currentUserKey = currentUserKey.OpenSubKey("PC Lap Counter", false);
-        filePath = currentUserKey.GetValue("INSTALLDIR").ToString()+"\\csharp.ini";
+        RegistryKey installKey = Registry.ClassesRoot.OpenSubKey("PC Lap Counter", false);
+        filePath = installKey.GetValue("INSTALLDIR").ToString()+"\\csharp.ini";
         // int.Parse throws on a non-numeric entry. Before the try block, that ends the program
         // without the stop message.
         key = "adress"; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
