@@ -73,23 +73,19 @@ public class Program
         foreach (int i in statusPins)
         {
         key = "pin"+i; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
-        lParam = int.Parse(retVal.ToString());
-        pins[i,3] = lParam;
+        pins[i,3] = int.Parse(retVal.ToString());
 
         key = "pinoff"+i; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
-        lParam = int.Parse(retVal.ToString());
-        pins[i,4] = lParam;
+        pins[i,4] = int.Parse(retVal.ToString());
         }
 
         foreach (int j in controlPins)
         {
         key = "pin"+j; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
-        lParam = int.Parse(retVal.ToString());
-        pins[j,3] = lParam;
+        pins[j,3] = int.Parse(retVal.ToString());
 
         key = "pinoff"+j; GetPrivateProfileString(section,key,def,retVal,1024,filePath);
-        lParam = int.Parse(retVal.ToString());
-        pins[j,4] = lParam;
+        pins[j,4] = int.Parse(retVal.ToString());
         }
 
         try
